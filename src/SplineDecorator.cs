@@ -372,7 +372,7 @@ namespace Tordavan
                 SplineDecorationData r = GetNextDecoration(group, minLength, segment.type, f == 0);
                 if (r.decoration == null)
                 {
-                    return f;
+                    return f - amountCreated;
                 }
 
                 MoveToNextDecoration(group, segment.type);
@@ -867,7 +867,7 @@ namespace Tordavan
             Transform all = Utils.CreateOrFindChildNode(transform, decorationNodeName);
             if (all)
             {
-                Transform node = all.transform.Find(g.name);
+                Transform node = all.transform.Find("Group: " + g.name);
                 Transform fillNode = all.transform.Find(g.name + " (fill)");
                 if (node)
                 {
@@ -900,7 +900,7 @@ namespace Tordavan
                         continue;
                     }
 
-                    amountCreated = DecorateSegment(g, s, Utils.CreateOrFindChildNode(spline.transform, decorationNodeName), amountCreated);
+                    amountCreated += DecorateSegment(g, s, Utils.CreateOrFindChildNode(spline.transform, decorationNodeName), amountCreated);
                 }
             }
         }

@@ -386,12 +386,12 @@ namespace Tordavan
 
         /// <summary>
         /// The NONE key holds infoEmpty, so this reads the sprite of whatever infoEmpty is at that
-        /// time.
+        /// time, and gives null while infoEmpty is null.
         /// </summary>
         public Sprite GetSpriteFromTerrainType(TerrainType terrainType)
         {
             RefreshIfMissingData();
-            return textureInfoByType[terrainType].sprite;
+            return textureInfoByType[terrainType]?.sprite;
         }
 
         // Corner related methods

@@ -353,7 +353,7 @@ namespace Tordavan
                     // Half the width goes to each side of the centre line. The distortion then
                     // scales it: distortion 0.2 makes this point 20% wider.
                     Vector2 norm2 = (dist + extraDistance) * norm * 0.5f;
-                    norm2 = norm2 * (1 + distancePerPoint[i]);
+                    norm2 = norm2 * (1 + distancePerPoint[(segment.begin + i) % count]);
 
                     // The offset slides both edges along the normal. With offset 0 the strip is
                     // centred on the path. With offset 0.5, p1 is the point plus twice norm2 and

@@ -120,7 +120,7 @@ public class SplineTexture : SplineModifierWithCallbacks
 		sr.sprite = textureBase.sprite;
 		sr.drawMode = SpriteDrawMode.Tiled;
 		sr.adaptiveModeThreshold = textureBase.stretchValue;
-		sr.tileMode = (textureBase.stretchType == MaterialTextureInfo.StretchType.STRETCH) ? SpriteTileMode.Adaptive : SpriteTileMode.Continuous;
+		sr.tileMode = (textureBase.stretchType == MaterialTextureInfo.SpriteStretchType.ADAPTATIVE) ? SpriteTileMode.Adaptive : SpriteTileMode.Continuous;
 
 		MaterialTextureInfo.RotationMode rot = textureBase.rotation;
 

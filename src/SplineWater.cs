@@ -1686,6 +1686,14 @@ namespace Tordavan {
         }
 
         public Vector2[] GetPointNormalsSmooth(int level) {
+            return GetPointNormalsSmooth(points, spline.Loop, level);
+        }
+
+        /// <summary>
+        /// The smoothing of the normals of a run of points, shared with BezierSpline, which runs
+        /// it over its step points.
+        /// </summary>
+        public static Vector2[] GetPointNormalsSmooth(List<Vector3> points, bool loop, int level) {
             if (level < 1) level = 1;
             int distance = points.Count - 1;
             Vector2[] rawNormals = new Vector2[points.Count];
@@ -1710,7 +1718,7 @@ namespace Tordavan {
 
                 normalResult[0] = rawNormals[0];
                 normalResult[distance] = rawNormals[distance];
-                if (!spline.Loop) {
+                if (!loop) {
                     normalResult[0] += rawNormals[distance];
                     normalResult[0].Normalize();
                     normalResult[distance] = normalResult[0];
@@ -1723,7 +1731,7 @@ namespace Tordavan {
 
             //calculate and average normal only using high levels.
             //reduces error on normals
-            if (!spline.Loop) {
+            if (!loop) {
 
                 for ( int i = 0; i < level; i++) {
                     for (int j = -i; j < level; j++) {
