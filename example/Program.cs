@@ -10,10 +10,13 @@ namespace Example
     {
         public static void Main(string[] args)
         {
-            Scene("Terrain2D on the 10 x 5 box", TerrainScenes.BoxTerrain().gameObject);
+            TerrainScenes.Run();
+            DecoratorScenes.Run();
+            TextureScenes.Run();
+            WaterScenes.Run();
         }
 
-        static void Scene(string title, GameObject root)
+        public static void Scene(string title, GameObject root)
         {
             Console.WriteLine("== " + title);
             Host.Print(root);

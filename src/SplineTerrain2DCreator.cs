@@ -414,7 +414,7 @@ namespace Tordavan
                 // On a loop, an end index past the last point adds 1 to its length fraction, so
                 // the end stays greater than the begin. For example, begin 0.9 and an end at 0.1
                 // give 1.1 and a segmentLen of 0.2.
-                float lenSegEnd = segment.end < points.Count ? lenghts01[segment.end] : 1 + lenghts01[segment.end % (spline.LastIndex + 1)];
+                float lenSegEnd = segment.end < points.Count ? lenghts01[segment.end] : 1 + lenghts01[segment.end % count];
                 float segmentLen = lenSegEnd - lenSegBegin;
 
                 Vector2[] UVs = new Vector2[vertices.Length];

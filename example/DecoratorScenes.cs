@@ -1,0 +1,9 @@
+namespace Example
+{
+    public static class DecoratorScenes
+    {
+        public static void Run()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Example
+{
+    public static class TextureScenes
+    {
+        public static void Run()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Example
+{
+    public static class WaterScenes
+    {
+        public static void Run()
+        {
+        }
+    }
+}
