@@ -604,7 +604,7 @@ namespace Tordavan
             r.dir = arch.GetDirectionFromLength01(currLength + addedDirection);
             r.angle = Mathf.Atan2(r.dir.x, r.dir.y) * Mathf.Rad2Deg;
 
-            r.middleType = arch.GetTerrainTypeFromAngle(r.angle);
+            r.middleType = arch.GetTerrainTypeFromSplineLength01(currLength + addedDirection);
             TerrainType typestart = arch.GetTerrainTypeFromSplineLength01(currLength + r.halfWidthPlusMargin);
             TerrainType typeend =
                 arch.GetTerrainTypeFromSplineLength01(currLength + r.halfWidthPlusMargin + r.halfWidth);
@@ -892,6 +892,13 @@ namespace Tordavan
             // redecorate it
             if (g != null && !g.IsEmpty() && !g.disabledForEveryone)
             {
+                // Distributed groups are placed as Redecorate places them, not segment by segment.
+                if (g.distributionType != DecorationGroup.DistributionType.CONTIGUOUS && g.distributionType != DecorationGroup.DistributionType.RANDOM)
+                {
+                    DecorateDistributed(g, Utils.CreateOrFindChildNode(spline.transform, decorationNodeName));
+                    return;
+                }
+
                 int amountCreated = 0;
                 foreach (var s in arch.segmentsInfo)
                 {
