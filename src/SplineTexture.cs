@@ -545,12 +545,14 @@ public class SplineTexture : SplineModifierWithCallbacks
 		else if (asset.gameObj)
 		{
 			GameObject temp = Instantiate(asset.gameObj);
+			// Measured before the asset's scale and turn, like the sprite's own bounds above, so
+			// the offset is a fraction of the scaled size along the asset's own axes.
+			Bounds b = Utils.GetBounds(temp);
+
 			temp.transform.localPosition = posFinal;
 			temp.transform.localScale = asset.scale;
 			temp.transform.rotation = spline.transform.rotation;
 			temp.transform.Rotate(new Vector3(0, 0, angle + asset.rotationAngle));
-
-			Bounds b = Utils.GetBounds(temp);
 
 			Vector3 missingOffset = new Vector3(b.size.x * asset.offset.x * asset.scale.x,
 												b.size.y * asset.offset.y * asset.scale.y,
