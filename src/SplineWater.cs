@@ -317,7 +317,7 @@ namespace Tordavan {
 
 		public MeshSegmentType meshSegmentType = MeshSegmentType.Curve;
 		/// <summary>
-		/// Both the rest limit for summed speed and the remainder limit for an extra end sample.
+		/// The rest limit for summed speed.
 		/// </summary>
 		private const float epsilon = 0.0003f;
 
@@ -1032,7 +1032,7 @@ namespace Tordavan {
                     testPanel.lastForceAfterClamp = -1;
                     testPanel.lastForceClamped = false;
 				} else { 
-					testPanel.lastForceClamped = !(testPanel.lastForceAfterMultiplier == Mathf.Clamp(force, forceClampLow, forceClampHigh));
+					testPanel.lastForceClamped = !(force == Mathf.Clamp(force, forceClampLow, forceClampHigh));
 					testPanel.lastForceAfterClamp = Mathf.Clamp(force, forceClampLow, forceClampHigh);
 				}
 
@@ -1104,10 +1104,10 @@ namespace Tordavan {
 						testPanel.lastForceAfterMultiplier = testPanel.lastForceRaw * this.forceMultiplier;
                         testPanel.lastForceIgnored = Mathf.Abs(testPanel.lastForceAfterMultiplier) < forceThreshold;
 
-                        var anotherForce = body.velocity.magnitude * body.mass / 20 * this.forceMultiplier;
+                        var anotherForce = body.velocity.magnitude * body.mass / 20 * Mathf.Abs(this.forceMultiplier);
                         if(Mathf.Abs(anotherForce) >= forceThreshold) {
-                            testPanel.lastForceClamped = !(testPanel.lastForceAfterMultiplier == (anotherForce));
-                            testPanel.lastForceAfterClamp = anotherForce;
+                            testPanel.lastForceClamped = !(anotherForce == Mathf.Clamp(anotherForce, forceClampLow, forceClampHigh));
+                            testPanel.lastForceAfterClamp = Mathf.Clamp(anotherForce, forceClampLow, forceClampHigh);
                         } else {
                             testPanel.lastForceClamped = false;
                             testPanel.lastForceAfterClamp = -1;
@@ -1237,7 +1237,7 @@ namespace Tordavan {
             // colliders per call.
             Collider2D[] results = new Collider2D[5];
 
-            for (int i = 0; i < this.edgecount - 1; i++)
+            for (int i = 0; i < this.edgecount; i++)
             {
                 int overlaps = innerColliders[i].OverlapCollider(filter, results);
                 for (int o = 0; o < overlaps; o++)
@@ -1521,14 +1521,13 @@ namespace Tordavan {
                 return;
             if (Application.isPlaying)
             {
-                float realF = force / size;
                 int ind = UnityEngine.Random.Range(0, this.y.Length - 1);
                 if (size <= 1)
                 {
                     this.SimulateWaveAtIndex(ind, force);
                     return;
                 }
-                this.SimulateWaveAreaAtIndex(ind, realF, size);
+                this.SimulateWaveAreaAtIndex(ind, force, size);
             }
         }
 
@@ -1616,13 +1615,11 @@ namespace Tordavan {
             }
 
             // Sample count from length. Example: length 2.3 and 5 per unit give 11.5, so 11
-            // samples with delta 1/11, plus the end point because the remainder 0.5 exceeds
-            // epsilon.
+            // samples with delta 1/11, plus the end point, which every water needs (on a loop it
+            // is the first point again).
             float fcount1 = this.spline.Length * this.pointsPerUnit;
 
             int count1 = (int)fcount1;
-
-            float remainder = fcount1 - count1;
 
             if (count1 == 0)
             {
@@ -1637,10 +1634,7 @@ namespace Tordavan {
                 points.Add(this.spline.GetPositionFromLength01(delta * i));
             }
 
-            if (remainder > epsilon)
-            {
-                points.Add(this.spline.GetPositionFromLength01(1));
-            }
+            points.Add(this.spline.GetPositionFromLength01(1));
 
             return points;
         }
@@ -1663,8 +1657,6 @@ namespace Tordavan {
 
             int count1 = (int)fcount1;
 
-            float remainder = fcount1 - count1;
-
             if (count1 == 0)
             {
                 count1 = 1;
@@ -1677,10 +1669,7 @@ namespace Tordavan {
             {
                 points.Add(delta * i);
             }
-            if (remainder > epsilon)
-            {
-                points.Add(1);
-            }
+            points.Add(1);
 
             return points;
         }
