@@ -69,7 +69,7 @@ namespace Poly2Tri
 
             if (rings.Count > 0)
             {
-                Triangulate(rings, vertices, uvs, indexOf, triangles);
+                Triangulate(rings, vertices, indexOf, triangles);
             }
 
             Mesh mesh = new Mesh();
@@ -128,7 +128,10 @@ namespace Poly2Tri
             return ring.ToArray();
         }
 
-        private static void Triangulate(List<Coordinate[]> rings, List<Vector3> vertices, List<Vector2> uvs,
+        /// <summary>
+        /// The triangulator's corners are the input points, so each maps back to its vertex.
+        /// </summary>
+        private static void Triangulate(List<Coordinate[]> rings, List<Vector3> vertices,
             Dictionary<(double, double), int> indexOf, List<int> triangles)
         {
             GeometryFactory factory = new GeometryFactory();
@@ -154,9 +157,9 @@ namespace Poly2Tri
                     continue;
                 }
 
-                int a = IndexOf(corners[0], rings, vertices, uvs, indexOf);
-                int b = IndexOf(corners[1], rings, vertices, uvs, indexOf);
-                int c = IndexOf(corners[2], rings, vertices, uvs, indexOf);
+                int a = indexOf[(corners[0].X, corners[0].Y)];
+                int b = indexOf[(corners[1].X, corners[1].Y)];
+                int c = indexOf[(corners[2].X, corners[2].Y)];
                 if (a == b || b == c || a == c)
                 {
                     continue;
@@ -197,60 +200,6 @@ namespace Poly2Tri
             }
 
             return ring;
-        }
-
-        /// <summary>
-        /// The vertex index of a triangle corner. Corners are the input points; a point the
-        /// triangulator adds (where a hole touches another ring) becomes a new vertex whose z and
-        /// uv are interpolated along the ring edge it lies on.
-        /// </summary>
-        private static int IndexOf(Coordinate corner, List<Coordinate[]> rings, List<Vector3> vertices,
-            List<Vector2> uvs, Dictionary<(double, double), int> indexOf)
-        {
-            (double, double) key = (corner.X, corner.Y);
-            if (indexOf.TryGetValue(key, out int index))
-            {
-                return index;
-            }
-
-            double bestDistance = double.MaxValue;
-            int bestA = 0;
-            int bestB = 0;
-            double bestT = 0;
-            foreach (Coordinate[] ring in rings)
-            {
-                for (int i = 0; i + 1 < ring.Length; i++)
-                {
-                    Coordinate p0 = ring[i];
-                    Coordinate p1 = ring[i + 1];
-                    double dx = p1.X - p0.X;
-                    double dy = p1.Y - p0.Y;
-                    double lengthSquared = dx * dx + dy * dy;
-                    double t = lengthSquared > 0 ? ((corner.X - p0.X) * dx + (corner.Y - p0.Y) * dy) / lengthSquared : 0;
-                    t = Math.Max(0, Math.Min(1, t));
-                    double ex = p0.X + t * dx - corner.X;
-                    double ey = p0.Y + t * dy - corner.Y;
-                    double distance = ex * ex + ey * ey;
-                    if (distance < bestDistance)
-                    {
-                        bestDistance = distance;
-                        bestA = indexOf[(p0.X, p0.Y)];
-                        bestB = indexOf[(p1.X, p1.Y)];
-                        bestT = t;
-                    }
-                }
-            }
-
-            float f = (float)bestT;
-            Vector3 va = vertices[bestA];
-            Vector3 vb = vertices[bestB];
-            Vector2 ua = uvs[bestA];
-            Vector2 ub = uvs[bestB];
-            index = vertices.Count;
-            vertices.Add(new Vector3((float)corner.X, (float)corner.Y, va.z + (vb.z - va.z) * f));
-            uvs.Add(new Vector2(ua.x + (ub.x - ua.x) * f, ua.y + (ub.y - ua.y) * f));
-            indexOf[key] = index;
-            return index;
         }
     }
 }
