@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using Tordavan;
 using UnityEngine;
 
@@ -331,11 +330,11 @@ namespace Example
             b.minScale = 0.2f;
             Console.WriteLine("b modified " + b.IsModified() + ", valid " + b.IsValid() + ", empty valid " + new Decoration().IsValid());
             mat.ResetAllGroupValues();
-            Console.WriteLine("after ResetAllGroupValues: b modified " + b.IsModified() + ", minScale " + F(b.minScale));
+            Console.WriteLine("after ResetAllGroupValues: b modified " + b.IsModified() + ", minScale " + Host.F(b.minScale));
 
             GameObject bush = BushPrefab();
             Bounds bounds = rocks.CreateDecoration(ref bush).GetBounds();
-            Console.WriteLine("bush prefab bounds center " + V(bounds.center) + " size " + V(bounds.size));
+            Console.WriteLine("bush prefab bounds center " + Host.F(bounds.center) + " size " + Host.F(bounds.size));
 
             mat.RemoveDecorationGroup(vines);
             Console.WriteLine("RemoveDecorationGroup Vines (holder off): groups " + mat.groupHolders.Count);
@@ -355,16 +354,6 @@ namespace Example
             return "[" + string.Join(", ", names) + "]";
         }
 
-        static string F(float v)
-        {
-            return v.ToString("0.###", CultureInfo.InvariantCulture);
-        }
-
-        static string V(Vector3 v)
-        {
-            return "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
-        }
-
         /// <summary>
         /// One decoration: name, world position, rotation (x and y only when not zero), scale,
         /// and its sprite's sorting order and color.
@@ -372,13 +361,13 @@ namespace Example
         public static string Describe(Transform t)
         {
             Vector3 e = t.eulerAngles;
-            string line = t.name + " at " + V(t.position) + " rot " + F(e.z);
+            string line = t.name + " at " + Host.F(t.position) + " rot " + Host.F(e.z);
             if (e.x != 0 || e.y != 0)
-                line += " (x " + F(e.x) + ", y " + F(e.y) + ")";
-            line += " scale (" + F(t.localScale.x) + ", " + F(t.localScale.y) + ")";
+                line += " (x " + Host.F(e.x) + ", y " + Host.F(e.y) + ")";
+            line += " scale (" + Host.F(t.localScale.x) + ", " + Host.F(t.localScale.y) + ")";
             SpriteRenderer sr = t.GetComponent<SpriteRenderer>();
             if (sr != null)
-                line += " order " + sr.sortingOrder + " color (" + F(sr.color.r) + ", " + F(sr.color.g) + ", " + F(sr.color.b) + ")";
+                line += " order " + sr.sortingOrder + " color (" + Host.F(sr.color.r) + ", " + Host.F(sr.color.g) + ", " + Host.F(sr.color.b) + ")";
             return line;
         }
 
@@ -429,7 +418,7 @@ namespace Example
                 for (int i = 0; i < node.childCount; i++)
                 {
                     Transform t = node.GetChild(i);
-                    parts.Add(F(t.position.x) + (t.localScale.x < 0 ? "-" : "+"));
+                    parts.Add(Host.F(t.position.x) + (t.localScale.x < 0 ? "-" : "+"));
                 }
             }
             return string.Join(" ", parts);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Tordavan;
 using UnityEngine;
@@ -60,6 +61,24 @@ namespace Example
         {
             foreach (Transform t in root.GetComponentsInChildren<Transform>())
                 t.gameObject.SendMessage("Update");
+        }
+
+        /// <summary>
+        /// Numbers as the scenes print them: at most three decimals.
+        /// </summary>
+        public static string F(float f)
+        {
+            return f.ToString("0.###", CultureInfo.InvariantCulture);
+        }
+
+        public static string F(Vector2 v)
+        {
+            return "(" + F(v.x) + ", " + F(v.y) + ")";
+        }
+
+        public static string F(Vector3 v)
+        {
+            return "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
         }
 
         public static void Print(GameObject obj)

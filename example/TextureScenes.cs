@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using Tordavan;
 using UnityEngine;
 
@@ -127,26 +126,11 @@ namespace Example
         {
             GameObject root = texture.gameObject;
             Console.WriteLine("== " + title);
-            Console.WriteLine("spline: " + texture.spline.GetAllStepPoints().Count + " step points, length " + F(texture.spline.Length) + ", material " + texture.material.name);
+            Console.WriteLine("spline: " + texture.spline.GetAllStepPoints().Count + " step points, length " + Host.F(texture.spline.Length) + ", material " + texture.material.name);
             Host.Print(root);
             for (int i = 0; i < root.transform.childCount; i++)
                 Console.Write(Describe(root.transform.GetChild(i).gameObject));
             Console.WriteLine();
-        }
-
-        static string F(float f)
-        {
-            return f.ToString("0.###", CultureInfo.InvariantCulture);
-        }
-
-        static string F(Vector2 v)
-        {
-            return "(" + F(v.x) + ", " + F(v.y) + ")";
-        }
-
-        static string F(Vector3 v)
-        {
-            return "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
         }
 
         /// <summary>
@@ -155,13 +139,13 @@ namespace Example
         public static string Describe(GameObject obj)
         {
             Transform t = obj.transform;
-            string text = "  " + obj.name + ": position " + F(t.position) + ", rotation " + F(t.eulerAngles.z) + ", scale " + F(t.localScale) + ", layer " + obj.layer;
+            string text = "  " + obj.name + ": position " + Host.F(t.position) + ", rotation " + Host.F(t.eulerAngles.z) + ", scale " + Host.F(t.localScale) + ", layer " + obj.layer;
             Renderer r = obj.GetComponent<Renderer>();
             if (r != null)
                 text += ", sorting " + SortingLayer.IDToName(r.sortingLayerID) + " " + r.sortingOrder;
             SpriteRenderer sr = r as SpriteRenderer;
             if (sr != null)
-                text += ", " + sr.drawMode + " " + sr.tileMode + " size " + F(sr.size) + ", color " + sr.color;
+                text += ", " + sr.drawMode + " " + sr.tileMode + " size " + Host.F(sr.size) + ", color " + sr.color;
             text += "\n";
             MeshFilter mf = obj.GetComponent<MeshFilter>();
             if (mf != null)
@@ -169,10 +153,10 @@ namespace Example
                 Vector3[] vertices = mf.sharedMesh.vertices;
                 Vector2[] uv = mf.sharedMesh.uv;
                 Material m = r.sharedMaterial;
-                text += "    " + vertices.Length + " vertices, " + mf.sharedMesh.triangles.Length / 3 + " triangles, material " + m.name + " texture scale " + F(m.mainTextureScale) + " color " + m.GetColor("_Color") + "\n";
+                text += "    " + vertices.Length + " vertices, " + mf.sharedMesh.triangles.Length / 3 + " triangles, material " + m.name + " texture scale " + Host.F(m.mainTextureScale) + " color " + m.GetColor("_Color") + "\n";
                 int n = vertices.Length / 2;
                 for (int i = 0; i < n; i++)
-                    text += "    " + i + ": " + F(vertices[i]) + " uv " + F(uv[i]) + "   " + (i + n) + ": " + F(vertices[i + n]) + " uv " + F(uv[i + n]) + "   width " + F((vertices[i] - vertices[i + n]).magnitude) + "\n";
+                    text += "    " + i + ": " + Host.F(vertices[i]) + " uv " + Host.F(uv[i]) + "   " + (i + n) + ": " + Host.F(vertices[i + n]) + " uv " + Host.F(uv[i + n]) + "   width " + Host.F((vertices[i] - vertices[i + n]).magnitude) + "\n";
             }
             return text;
         }

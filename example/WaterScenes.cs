@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using Tordavan;
 using UnityEngine;
 
@@ -75,8 +74,8 @@ namespace Example
         {
             WaterTestPanel panel = new GameObject("Test panel").AddComponent<WaterTestPanel>();
             water.SetTestPanel(panel);
-            water.onEnterEvent.AddListener(f => Console.WriteLine("  onEnterEvent " + F(f)));
-            water.onExitEvent.AddListener(f => Console.WriteLine("  onExitEvent " + F(f)));
+            water.onEnterEvent.AddListener(f => Console.WriteLine("  onEnterEvent " + Host.F(f)));
+            water.onExitEvent.AddListener(f => Console.WriteLine("  onExitEvent " + Host.F(f)));
             return panel;
         }
 
@@ -113,13 +112,13 @@ namespace Example
         {
             SplineWater level = CreateWater("Level water", new Vector3(100, -20), false, Level, 5);
             Program.Scene("SplineWater on a level line 2.3 long, 5 per unit, depth 1", level.gameObject);
-            Console.WriteLine("length " + F(level.spline.Length) + ", " + level.pointsPerUnit + " per unit: " + level.points.Count + " columns (local top, bottom, uv top, uv bottom)");
+            Console.WriteLine("length " + Host.F(level.spline.Length) + ", " + level.pointsPerUnit + " per unit: " + level.points.Count + " columns (local top, bottom, uv top, uv bottom)");
             PrintColumns(level);
             Transform meshObject = level.transform.Find("Mesh");
             Material copy = meshObject.GetComponent<MeshRenderer>().sharedMaterial;
-            Console.WriteLine("material copy " + (copy != level.material) + ", texture " + copy.mainTexture.name + ", scale " + V(copy.mainTextureScale));
+            Console.WriteLine("material copy " + (copy != level.material) + ", texture " + copy.mainTexture.name + ", scale " + Host.F(copy.mainTextureScale));
             LineRenderer line = meshObject.GetComponent<LineRenderer>();
-            Console.WriteLine("line " + line.positionCount + " positions, loop " + line.loop + ", first " + V(line.GetPosition(0)) + " last " + V(line.GetPosition(line.positionCount - 1)));
+            Console.WriteLine("line " + line.positionCount + " positions, loop " + line.loop + ", first " + Host.F((Vector2)line.GetPosition(0)) + " last " + Host.F((Vector2)line.GetPosition(line.positionCount - 1)));
             PolygonCollider2D poly = level.GetComponent<PolygonCollider2D>();
             Console.WriteLine("collider trigger " + poly.isTrigger + ": " + Points(poly.points));
             Transform triggers = level.transform.Find("Triggers");
@@ -144,8 +143,8 @@ namespace Example
             level.spline.points[1].position = new Vector3(3, 0);
             Rebuild(level);
             Console.WriteLine("== The level water after its end moved to (3, 0), limits set out of range");
-            Console.WriteLine("children: " + Children(level.transform) + "; " + level.transform.Find("Triggers").childCount + " triggers, " + level.points.Count + " columns, last " + V(level.points[level.points.Count - 1]));
-            Console.WriteLine("edgeSize 50 -> " + level.edgeSize + ", mass 0 -> " + F(level.mass) + ", waveLimitDistance -2 -> " + F(level.waveLimitDistance) + ", damping 0.01 -> " + F(level.damping) + " (springconstant " + F(level.springconstant) + ")");
+            Console.WriteLine("children: " + Children(level.transform) + "; " + level.transform.Find("Triggers").childCount + " triggers, " + level.points.Count + " columns, last " + Host.F((Vector2)level.points[level.points.Count - 1]));
+            Console.WriteLine("edgeSize 50 -> " + level.edgeSize + ", mass 0 -> " + Host.F(level.mass) + ", waveLimitDistance -2 -> " + Host.F(level.waveLimitDistance) + ", damping 0.01 -> " + Host.F(level.damping) + " (springconstant " + Host.F(level.springconstant) + ")");
             Console.WriteLine();
         }
 
@@ -160,7 +159,7 @@ namespace Example
             water.SimulateWaveAtIndex(5, -0.1f);
             Steps(water, 1);
             Console.WriteLine("SimulateWaveAtIndex(5, -0.1), 1 step: " + HeightText(water));
-            Console.WriteLine("  line position 5 " + V(water.transform.Find("Mesh").GetComponent<LineRenderer>().GetPosition(5)) + ", mesh top 5 " + V(water.GetMesh().vertices[5]));
+            Console.WriteLine("  line position 5 " + Host.F((Vector2)water.transform.Find("Mesh").GetComponent<LineRenderer>().GetPosition(5)) + ", mesh top 5 " + Host.F((Vector2)water.GetMesh().vertices[5]));
             Steps(water, 9);
             Console.WriteLine("10 steps: " + HeightText(water));
             Steps(water, 400);
@@ -183,7 +182,7 @@ namespace Example
             Wave(water, "edges: top 0.9, limit 0.05, SimulateWaveAtIndex(0, 0.3)", w => w.SimulateWaveAtIndex(0, 0.3f));
 
             SplineWater pool = CreateWater("Pool", new Vector3(100, -60), true, Pool, 2);
-            Console.WriteLine("== Waves on a looped pool 2 x 1, 2 per unit: " + pool.points.Count + " points, last " + V(pool.points[pool.points.Count - 1]));
+            Console.WriteLine("== Waves on a looped pool 2 x 1, 2 per unit: " + pool.points.Count + " points, last " + Host.F((Vector2)pool.points[pool.points.Count - 1]));
             Wave(pool, "SimulateWaveAtIndex(0, -0.1)", w => w.SimulateWaveAtIndex(0, -0.1f));
             Wave(pool, "SimulateWaveAreaAtIndex(10, -0.3, 3)", w => w.SimulateWaveAreaAtIndex(10, -0.3f, 3));
             Application.isPlaying = false;
@@ -210,15 +209,15 @@ namespace Example
             Console.WriteLine("== A stone falls into the lake (4 long, depth 1, " + lake.points.Count + " columns) at x 2, y -0.1, speed 5");
             Rigidbody2D stone = CreateBody("Stone", new Vector3(102, -80.1f), new Vector2(0, -5));
             Enter(lake, stone);
-            Console.WriteLine("  " + PanelText(panel) + "; stone velocity " + V(stone.velocity) + ", triggers active " + triggers.gameObject.activeSelf);
+            Console.WriteLine("  " + PanelText(panel) + "; stone velocity " + Host.F(stone.velocity) + ", triggers active " + triggers.gameObject.activeSelf);
             for (int i = 1; i <= 3; i++)
             {
                 Steps(lake, 1);
-                Console.WriteLine("  step " + i + ": " + HeightText(lake) + "; stone velocity " + V(stone.velocity));
+                Console.WriteLine("  step " + i + ": " + HeightText(lake) + "; stone velocity " + Host.F(stone.velocity));
             }
             stone.velocity = new Vector2(0, 4);
             Exit(lake, stone);
-            Console.WriteLine("  leaves at speed 4: " + PanelText(panel) + "; stone velocity " + V(stone.velocity) + ", triggers active " + triggers.gameObject.activeSelf);
+            Console.WriteLine("  leaves at speed 4: " + PanelText(panel) + "; stone velocity " + Host.F(stone.velocity) + ", triggers active " + triggers.gameObject.activeSelf);
             Steps(lake, 1);
             Console.WriteLine("  step 4: " + HeightText(lake));
 
@@ -233,7 +232,7 @@ namespace Example
             Console.WriteLine("== A leaf drifts in on the surface, x 1, y 0.1, speed 1 (stayOnEdge)");
             Enter(lake, leaf);
             Steps(lake, 2);
-            Console.WriteLine("  2 steps: leaf velocity " + V(leaf.velocity));
+            Console.WriteLine("  2 steps: leaf velocity " + Host.F(leaf.velocity));
             Exit(lake, leaf);
 
             Console.WriteLine("== Force rules: a stone at x 2 enters and leaves at the same speed");
@@ -261,12 +260,12 @@ namespace Example
             WaterTestPanel panel = Watch(lake);
             Rigidbody2D stone = CreateBody("Stone", origin + new Vector3(2, -0.1f), new Vector2(0, -speed));
             Enter(lake, stone);
-            Console.WriteLine("  enter: " + PanelText(panel) + "; velocity " + V(stone.velocity));
+            Console.WriteLine("  enter: " + PanelText(panel) + "; velocity " + Host.F(stone.velocity));
             Steps(lake, 1);
             Console.WriteLine("  step: " + HeightText(lake));
             stone.velocity = new Vector2(0, speed);
             Exit(lake, stone);
-            Console.WriteLine("  exit: " + PanelText(panel) + "; velocity " + V(stone.velocity));
+            Console.WriteLine("  exit: " + PanelText(panel) + "; velocity " + Host.F(stone.velocity));
         }
 
         static void Floating(Vector3 origin, SplineWater.ForceDirection direction)
@@ -278,9 +277,9 @@ namespace Example
             slope.onEnter = false;
             Enter(slope, stone);
             Steps(slope, 1);
-            Console.WriteLine("  " + direction + ", 1 step: velocity " + V(stone.velocity));
+            Console.WriteLine("  " + direction + ", 1 step: velocity " + Host.F(stone.velocity));
             Steps(slope, 1);
-            Console.WriteLine("  " + direction + ", 2 steps: velocity " + V(stone.velocity));
+            Console.WriteLine("  " + direction + ", 2 steps: velocity " + Host.F(stone.velocity));
             Exit(slope, stone);
         }
 
@@ -290,20 +289,20 @@ namespace Example
             Vector2[] uv = water.GetMesh().uv;
             int n = v.Length / 2;
             for (int i = 0; i < n; i++)
-                Console.WriteLine("  " + i + ": " + V(v[i]) + " " + V(v[i + n]) + "  uv " + V(uv[i]) + " " + V(uv[i + n]));
+                Console.WriteLine("  " + i + ": " + Host.F((Vector2)v[i]) + " " + Host.F((Vector2)v[i + n]) + "  uv " + Host.F(uv[i]) + " " + Host.F(uv[i + n]));
         }
 
         static string HeightText(SplineWater water)
         {
             List<string> parts = new List<string>();
             foreach (float h in Heights(water))
-                parts.Add(F(h));
+                parts.Add(Host.F(h));
             return string.Join(" ", parts);
         }
 
         static string PanelText(WaterTestPanel panel)
         {
-            return "panel raw " + F(panel.lastForceRaw) + ", after multiplier " + F(panel.lastForceAfterMultiplier) + ", ignored " + panel.lastForceIgnored + ", after clamp " + F(panel.lastForceAfterClamp) + ", clamped " + panel.lastForceClamped;
+            return "panel raw " + Host.F(panel.lastForceRaw) + ", after multiplier " + Host.F(panel.lastForceAfterMultiplier) + ", ignored " + panel.lastForceIgnored + ", after clamp " + Host.F(panel.lastForceAfterClamp) + ", clamped " + panel.lastForceClamped;
         }
 
         static string Children(Transform t)
@@ -318,18 +317,8 @@ namespace Example
         {
             List<string> parts = new List<string>();
             foreach (Vector2 p in points)
-                parts.Add(V(p));
+                parts.Add(Host.F(p));
             return string.Join(" ", parts);
-        }
-
-        static string V(Vector2 v)
-        {
-            return "(" + F(v.x) + ", " + F(v.y) + ")";
-        }
-
-        static string F(float f)
-        {
-            return Math.Round(f, 3).ToString(CultureInfo.InvariantCulture);
         }
     }
 }
