@@ -70,11 +70,6 @@ namespace UnityEngine
             return IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
         }
 
-        public static void Destroy(Object obj)
-        {
-            DestroyImmediate(obj);
-        }
-
         public static void DestroyImmediate(Object obj)
         {
             if (IsNull(obj))
@@ -156,21 +151,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Instantiate(original, null, true);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Instantiate(original, parent, false);
-        }
-
-        public static Object Instantiate(Object original)
-        {
-            return Instantiate(original, null, true);
-        }
-
-        static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
-        {
             if (IsNull(original))
             {
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -178,9 +158,7 @@ namespace UnityEngine
             switch (original)
             {
                 case GameObject go:
-                    return Cloning.CloneHierarchy(go, parent, worldPositionStays)[go];
-                case Component c:
-                    return Cloning.CloneHierarchy(c.gameObject, parent, worldPositionStays)[c];
+                    return (T)Cloning.CloneHierarchy(go)[go];
                 default:
                     throw new NotSupportedException("Instantiate of " + original.GetType().Name + " is not part of this stand-in.");
             }
@@ -205,15 +183,6 @@ namespace UnityEngine
             m_Transform = new Transform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
-        }
-
-        public GameObject(string name, params Type[] components)
-            : this(name)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
         }
 
         public Transform transform { get { return m_Transform; } }
@@ -328,21 +297,17 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        // Inactive objects and their children are left out, as Unity does by default.
         public T[] GetComponentsInChildren<T>()
         {
-            return GetComponentsInChildren<T>(false);
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
             List<T> list = new List<T>();
-            Collect(this, includeInactive, list);
+            Collect(this, list);
             return list.ToArray();
         }
 
-        static void Collect<T>(GameObject go, bool includeInactive, List<T> list)
+        static void Collect<T>(GameObject go, List<T> list)
         {
-            if (!includeInactive && !go.activeInHierarchy)
+            if (!go.activeInHierarchy)
             {
                 return;
             }
@@ -355,7 +320,7 @@ namespace UnityEngine
             }
             foreach (Transform child in go.m_Transform.m_Children)
             {
-                Collect(child.m_GameObject, includeInactive, list);
+                Collect(child.m_GameObject, list);
             }
         }
 
@@ -397,10 +362,8 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
         public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
     }
@@ -464,8 +427,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
     }
 
@@ -753,7 +714,7 @@ namespace UnityEngine
     {
         // Clones a GameObject with its children and returns the map from each original object
         // (GameObjects and components) to its clone.
-        internal static Dictionary<Object, Object> CloneHierarchy(GameObject original, Transform parent, bool worldPositionStays)
+        internal static Dictionary<Object, Object> CloneHierarchy(GameObject original)
         {
             Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             List<GameObject> order = new List<GameObject>();
@@ -765,10 +726,6 @@ namespace UnityEngine
                 {
                     Serialization.CopyFields(c, pair.Value, map, 0);
                 }
-            }
-            if (!(parent is null))
-            {
-                root.transform.SetParent(parent, worldPositionStays);
             }
             foreach (GameObject go in order)
             {

@@ -17,17 +17,6 @@ namespace UnityEngine
 
     public class PhysicsMaterial2D : Object
     {
-        public float friction { get; set; } = 0.4f;
-        public float bounciness { get; set; }
-
-        public PhysicsMaterial2D()
-        {
-        }
-
-        public PhysicsMaterial2D(string name)
-        {
-            this.name = name;
-        }
     }
 
     public class Collider2D : Behaviour
@@ -141,8 +130,6 @@ namespace UnityEngine
             }
             return p;
         }
-
-        public int pathCount { get { return 1; } }
 
         public Vector2[] points
         {

@@ -54,8 +54,6 @@ namespace UnityEngine
         public Vector2[] uv { get { return (Vector2[])m_UV.Clone(); } set { m_UV = Copy(value); } }
         public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = Copy(value); } }
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
-        public int vertexCount { get { return m_Vertices.Length; } }
-
         static T[] Copy<T>(T[] a)
         {
             return a == null ? new T[0] : (T[])a.Clone();
@@ -193,7 +191,6 @@ namespace UnityEngine
         public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
 
         public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
-        public string sortingLayerName { get { return SortingLayer.IDToName(m_SortingLayerID); } set { m_SortingLayerID = SortingLayer.NameToID(value); } }
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
 
         // World axis-aligned box of what the renderer shows.
@@ -317,11 +314,6 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
 
-        public void SetPositions(Vector3[] positions)
-        {
-            Array.Copy(positions, m_Positions, Math.Min(positions.Length, m_Positions.Length));
-        }
-
         public float startWidth { get { return m_StartWidth; } set { m_StartWidth = value; } }
         public float endWidth { get { return m_EndWidth; } set { m_EndWidth = value; } }
         public bool useWorldSpace { get { return m_UseWorldSpace; } set { m_UseWorldSpace = value; } }
@@ -413,7 +405,6 @@ namespace UnityEngine
         Shader m_Shader;
         readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-        readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         readonly Dictionary<string, Vector2> m_Scales = new Dictionary<string, Vector2>();
         readonly Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
         int m_RenderQueue = 3000;
@@ -433,7 +424,6 @@ namespace UnityEngine
             m_Shader = source.m_Shader;
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
             m_Textures = new Dictionary<string, Texture>(source.m_Textures);
-            m_Floats = new Dictionary<string, float>(source.m_Floats);
             m_Scales = new Dictionary<string, Vector2>(source.m_Scales);
             m_Offsets = new Dictionary<string, Vector2>(source.m_Offsets);
             m_RenderQueue = source.m_RenderQueue;
@@ -450,14 +440,11 @@ namespace UnityEngine
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
         public void SetColor(string n, Color value) { m_Colors[n] = value; }
         public Color GetColor(string n) { Color c; return m_Colors.TryGetValue(n, out c) ? c : Color.clear; }
         public void SetTexture(string n, Texture value) { m_Textures[n] = value; }
         public Texture GetTexture(string n) { Texture t; return m_Textures.TryGetValue(n, out t) ? t : null; }
-        public void SetFloat(string n, float value) { m_Floats[n] = value; }
-        public float GetFloat(string n) { float f; return m_Floats.TryGetValue(n, out f) ? f : 0f; }
         public void SetTextureScale(string n, Vector2 value) { m_Scales[n] = value; }
         public Vector2 GetTextureScale(string n) { Vector2 v; return m_Scales.TryGetValue(n, out v) ? v : Vector2.one; }
         public void SetTextureOffset(string n, Vector2 value) { m_Offsets[n] = value; }

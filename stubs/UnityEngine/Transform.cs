@@ -42,7 +42,7 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_Parent; }
-            set { SetParent(value, true); }
+            set { SetParent(value); }
         }
 
         public int childCount { get { return m_Children.Count; } }
@@ -52,14 +52,8 @@ namespace UnityEngine
             return m_Children[index];
         }
 
-        public void SetParent(Transform p)
-        {
-            SetParent(p, true);
-        }
-
-        // With worldPositionStays the world position, rotation and scale are kept and the local
-        // values change; otherwise the local values are kept.
-        public void SetParent(Transform p, bool worldPositionStays)
+        // The world position, rotation and scale are kept and the local values change.
+        void SetParent(Transform p)
         {
             if (ReferenceEquals(p, m_Parent))
             {
@@ -86,20 +80,17 @@ namespace UnityEngine
             {
                 p.m_Children.Add(this);
             }
-            if (worldPositionStays)
+            if (p is null)
             {
-                if (p is null)
-                {
-                    m_LocalPosition = pos;
-                    m_LocalRotation = rot;
-                    m_LocalScale = scale;
-                }
-                else
-                {
-                    m_LocalRotation = Quaternion.Inverse(p.rotation) * rot;
-                    m_LocalScale = Divide(scale, p.lossyScale);
-                    m_LocalPosition = p.InverseTransformPoint(pos);
-                }
+                m_LocalPosition = pos;
+                m_LocalRotation = rot;
+                m_LocalScale = scale;
+            }
+            else
+            {
+                m_LocalRotation = Quaternion.Inverse(p.rotation) * rot;
+                m_LocalScale = Divide(scale, p.lossyScale);
+                m_LocalPosition = p.InverseTransformPoint(pos);
             }
             if (wasActive != m_GameObject.activeInHierarchy)
             {
@@ -150,22 +141,12 @@ namespace UnityEngine
             position += TransformDirection(translation);
         }
 
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
-        }
-
         public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             Vector3 forward = worldPosition - position;
             if (forward.sqrMagnitude > 1e-12f)
             {
-                rotation = Quaternion.LookRotation(forward, worldUp);
+                rotation = Quaternion.LookRotation(forward, Vector3.up);
             }
         }
 
