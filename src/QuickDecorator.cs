@@ -267,6 +267,7 @@ namespace Tordavan
                         ttt.Refresh();
                     }
 
+                    go.transform.localPosition = pos;
                     var rends = new List<Renderer>();
                     var rend = go.GetComponent<Renderer>();
                     if (rend)
@@ -300,7 +301,6 @@ namespace Tordavan
                         ApplyOrder(go, r);
                     }
                     var bounds = d.GetBounds();
-                    go.transform.localPosition = pos;
                     go.transform.localScale = new Vector3(flipX ? -finalScale : finalScale, finalScale, finalScale);
                     float cachedPrefabScale = d.objToInstantiate.transform.localScale.x;
                     float objScale = go.transform.localScale.y;
@@ -448,6 +448,7 @@ namespace Tordavan
                         ttt.Refresh();
                     }
 
+                    go.transform.localPosition = data.pos;
                     var rends = new List<Renderer>();
                     var rend = go.GetComponent<Renderer>();
                     if (rend)
@@ -475,7 +476,6 @@ namespace Tordavan
                         ApplyOrder(go, r);
                     }
                     var bounds = data.decoration.GetBounds();
-                    go.transform.localPosition = data.pos;
                     go.transform.localScale = new Vector3(data.flipX ? -data.scale : data.scale,
                                                           data.scale, data.scale);
                     float cachedPrefabScale = data.decoration.objToInstantiate.transform.localScale.x;

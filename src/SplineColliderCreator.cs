@@ -108,6 +108,10 @@ namespace Tordavan
                 // Refreshes the settings first so the per-terrain-type table exists before
                 // CreateColliders reads it.
                 physicsSettings.Refresh ();
+                // The segments are recomputed from the spline as it is now, as
+                // SplineModifierWithCallbacks.Refresh does for the other components.
+                if (arch)
+                    arch.Refresh ();
                 // A layer of -1 means created colliders keep the default layer.
                 CreateColliders (spline, physicsSettings, useGameobjectLayer ? gameObject.layer : -1);
 

@@ -291,6 +291,9 @@ namespace Tordavan
                             child.Refresh(false);
                         }
 
+                        // apply object to field position
+                        objSprite.transform.localPosition = pos;
+
                         // Color / Material:
                         List<Renderer> renderers = new List<Renderer>();
                         Renderer fieldRenderer = objSprite.GetComponent<Renderer>();
@@ -321,8 +324,6 @@ namespace Tordavan
 
                         var objBounds = deco.GetBounds();
 
-                        // apply object to field position
-                        objSprite.transform.localPosition = pos;
                         objSprite.transform.localScale = new Vector3((flip) ? -finalScale : finalScale, finalScale,
                             finalScale);
                         var spriteHeight = objBounds.size.y * finalScale;
@@ -489,6 +490,9 @@ namespace Tordavan
                         child.Refresh(false);
                     }
 
+                    // apply object to field position
+                    objSprite.transform.localPosition = r.pos;
+
                     // Color / Material:
                     List<Renderer> renderers = new List<Renderer>();
                     Renderer fieldRenderer = objSprite.GetComponent<Renderer>();
@@ -520,8 +524,6 @@ namespace Tordavan
 
                     var objBounds = r.decoration.GetBounds();
 
-                    // apply object to field position
-                    objSprite.transform.localPosition = r.pos;
                     objSprite.transform.localScale = new Vector3((r.flipX) ? -r.scale : r.scale, r.scale,
                         r.scale);
                     var spriteHeight = objBounds.size.y * r.scale;

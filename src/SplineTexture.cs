@@ -325,8 +325,7 @@ public class SplineTexture : SplineModifierWithCallbacks
 		if (spline.Loop)
 		{
 			float angle = Mathf.Abs(spline.GetStepPointAngle(numPointsPairs));
-			// Unlike the loop above, this factor is also multiplied by scale.
-			distanceFactorLastPoint = ((180 - angle) / 180) * scale * 0.76f;
+			distanceFactorLastPoint = ((180 - angle) / 180) * 0.76f;
 
 			if (angle < 50)
 			{

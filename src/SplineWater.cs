@@ -957,12 +957,12 @@ namespace Tordavan {
                                 y[i] = depth - force;
                             }
 
-                            // The mirrored column from the other end reuses the weight chosen for
-                            // column i.
+                            // The mirrored column from the other end takes the same weights by its
+                            // own height.
                             complement = this.x.Length - i - 1;
                             if (y[complement] > depth)
                             {
-                                float force = (y[complement] - depth) * part;
+                                float force = (y[complement] - depth) * Mathf.Lerp(forceOnEdgesTop, 1, (float)i / (float)(edgeSize));
                                 if (waveLimitTop && force > waveLimitDistance)
                                 {
                                     force = waveLimitDistance;
@@ -971,7 +971,7 @@ namespace Tordavan {
                             }
                             else if (y[complement] < depth)
                             {
-                                float force = (depth - y[complement]) * part;
+                                float force = (depth - y[complement]) * Mathf.Lerp(forceOnEdgesBottom, 1, (float)i / (float)(edgeSize));
                                 y[complement] = depth - force;
                             }
                         }

@@ -243,6 +243,29 @@ namespace Tests
             Assert.All(ferns, t => Assert.Contains((float)System.Math.Round(t.eulerAngles.z, 3), new[] { 45f, 315f }));
         }
 
+        [Theory]
+        [InlineData(DecorationGroup.DistributionType.CONTIGUOUS)]
+        [InlineData(DecorationGroup.DistributionType.DISTRIBUTED)]
+        public void PrefabsKeepTheirZDepth(DecorationGroup.DistributionType type)
+        {
+            UnityEngine.Random.InitState(1);
+            GameObject stone = new GameObject("stone");
+            stone.AddComponent<SpriteRenderer>().sprite = Host.BlankSprite("stone", 50, 50);
+            DecorationGroup g = DecoratorScenes.Group("Stones", type);
+            g.grounds.Add(g.CreateDecoration(ref stone));
+            g.renderOrderType = DecorationGroup.RenderOrderType.Z_DEPTH_3D;
+            g.renderZDepthMin = g.renderZDepthMax = 2;
+            QuickDecorator quick = DecoratorScenes.QuickBend("Bend", new Decoration(stone));
+            quick.distribution = type;
+            quick.renderOrderType = DecorationGroup.RenderOrderType.Z_DEPTH_3D;
+            quick.renderZDepthMin = quick.renderZDepthMax = 2;
+            quick.Refresh(true);
+
+            List<Transform> placed = Decorations(DecoratorScenes.DecoratedBox("Box", g)).Concat(Decorations(quick)).ToList();
+            Assert.NotEmpty(placed);
+            Assert.All(placed, t => Assert.Equal(2, t.position.z, 4));
+        }
+
         [Fact]
         public void QuickRandomOrderAndFacing()
         {

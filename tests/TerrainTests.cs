@@ -304,6 +304,15 @@ namespace Tests
             Assert.Equal(4, edges.Length);
             Assert.Equal(new[] { "GROUND" }, edges.Where(e => e.isTrigger).Select(e => e.name.Substring(e.name.Length - 6)));
             Assert.Equal(polygonPoints, obj.transform.Find("colliders").GetComponentsInChildren<PolygonCollider2D>().Single().points.Length);
+
+            // Edited, the spline is rebuilt from its segments as they are now.
+            BezierSpline spline = obj.GetComponent<BezierSpline>();
+            spline.stepsPerCurve = 2;
+            spline.Refresh();
+            Host.Update(obj);
+            edges = obj.transform.Find("colliders").GetComponentsInChildren<EdgeCollider2D>();
+            Assert.Equal(4, edges.Length);
+            Assert.All(edges, e => Assert.Equal(3, e.points.Length));
         }
 
         [Fact]

@@ -176,6 +176,26 @@ namespace Tests
         }
 
         [Fact]
+        public void LoopedStripClosesOnItsFirstPair()
+        {
+            Vector3[] square = { new Vector3(0, 0), new Vector3(3, 0), new Vector3(3, 3), new Vector3(0, 3) };
+            SplineTexture t = TextureScenes.Create("Looped rail", 2, square, null, s =>
+            {
+                s.scale = 2;
+                s.textureBase.sprite = Host.BlankSprite("rail", 100, 25);
+            });
+            t.spline.loop = true;
+            t.spline.Refresh();
+            Host.Update(t.gameObject);
+
+            Vector3[] v = MeshOf(t).vertices;
+            int n = v.Length / 2;
+            Assert.Equal(18, v.Length);
+            Near(v[0], v[n - 1], 1e-4f);
+            Near(v[n], v[2 * n - 1], 1e-4f);
+        }
+
+        [Fact]
         public void PrefabEndMovesByItsOffsetLikeTheSameSprite()
         {
             SplineTexture withSprite = TextureScenes.Curve(V, MaterialTextureInfo.RotationMode.NONE);

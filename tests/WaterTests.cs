@@ -188,18 +188,22 @@ namespace Tests
         [InlineData(0, 0.3f, 0.9f, 0.5f, true, 1.05f, 1.05f)]
         public void EdgesSoftenAndHoldTheWaveLimit(int index, float force, float top, float bottom, bool limit, float h0, float h1)
         {
+            // The same push at the mirrored column gives the same heights at the other end.
             Application.isPlaying = true;
-            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, WaterScenes.Level, 5);
-            water.forceOnEdgesTop = top;
-            water.forceOnEdgesBottom = bottom;
-            water.waveLimitTop = limit;
-            water.waveLimitDistance = 0.05f;
-            water.SimulateWaveAtIndex(index, force);
-            WaterScenes.Steps(water, 1);
+            foreach (bool right in new[] { false, true })
+            {
+                SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, WaterScenes.Level, 5);
+                water.forceOnEdgesTop = top;
+                water.forceOnEdgesBottom = bottom;
+                water.waveLimitTop = limit;
+                water.waveLimitDistance = 0.05f;
+                water.SimulateWaveAtIndex(right ? 11 - index : index, force);
+                WaterScenes.Steps(water, 1);
 
-            float[] h = WaterScenes.Heights(water);
-            Assert.Equal(h0, h[0], 3);
-            Assert.Equal(h1, h[1], 3);
+                float[] h = WaterScenes.Heights(water);
+                Assert.Equal(h0, h[right ? 11 : 0], 3);
+                Assert.Equal(h1, h[right ? 10 : 1], 3);
+            }
         }
 
         [Fact]
@@ -290,7 +294,7 @@ namespace Tests
         {
             Application.isPlaying = true;
             Vector3 origin = Origin();
-            SplineWater slope = WaterScenes.CreateWater("Slope", origin, false, WaterScenes.Slope, 2);
+            SplineWater slope = WaterScenes.CreateWater("Slope", origin, false, WaterScenes.Slope, 4);
             slope.forceDirection = direction;
             Vector3 normal = new Vector3(-1, 4).normalized;
             Rigidbody2D stone = WaterScenes.CreateBody("Stone", origin + new Vector3(2, 0.5f) - normal * 0.3f, Vector2.zero);

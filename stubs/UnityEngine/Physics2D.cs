@@ -10,7 +10,7 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
     }
 
-    // No filtering is modelled: OverlapCollider reports every overlapping collider.
+    // Only the default filter is modelled (useTriggers false): OverlapCollider leaves trigger colliders out.
     public struct ContactFilter2D
     {
     }
@@ -63,7 +63,7 @@ namespace UnityEngine
             }
         }
 
-        // The other enabled colliders on active objects whose world bounds overlap this one's (x and y).
+        // The other enabled non-trigger colliders on active objects whose world bounds overlap this one's (x and y).
         public int OverlapCollider(ContactFilter2D contactFilter, Collider2D[] results)
         {
             if (!isActiveAndEnabled)
@@ -83,7 +83,7 @@ namespace UnityEngine
                 {
                     break;
                 }
-                if (ReferenceEquals(other, this) || !other.isActiveAndEnabled)
+                if (ReferenceEquals(other, this) || !other.isActiveAndEnabled || other.isTrigger)
                 {
                     continue;
                 }
