@@ -44,12 +44,11 @@ namespace Example
 
         public static void Run()
         {
-            Program.Scene("Terrain2D on the 10 x 5 box", BoxTerrain().gameObject);
-            Terrain2D curved = CurvedTerrain();
-            Program.Scene("Terrain2D on a curved loop with corners: " + Segments(curved.arch), curved.gameObject);
+            Terrain2D box = BoxTerrain();
+            Program.Scene("Terrain2D on the 10 x 5 box: " + Segments(box.arch), box.gameObject);
             Terrain2D interior = InteriorTerrain();
             Program.Scene("Terrain2D, interior aspect: " + Segments(interior.arch), interior.gameObject);
-            Terrain2D open = OpenTerrain(Terrain2D.SkirtType.BOTTOM);
+            Terrain2D open = OpenTerrain();
             Program.Scene("Terrain2D on an open spline, BOTTOM skirt: " + Segments(open.arch), open.gameObject);
             Program.Scene("SplineColliderCreator on the box, no architecture", ColliderCreator().gameObject);
         }
@@ -62,45 +61,12 @@ namespace Example
             return text.TrimEnd();
         }
 
-        public static void SetCornerSprites(Terrain2DMaterial mat)
-        {
-            Terrain2DMaterial.CornerSprites2 c = mat.cornerSprites;
-            c.interiorTopLeft = Host.BlankSprite("interior top left", 50, 50);
-            c.interiorTopRight = Host.BlankSprite("interior top right", 50, 50);
-            c.interiorBotLeft = Host.BlankSprite("interior bottom left", 50, 50);
-            c.interiorBotRight = Host.BlankSprite("interior bottom right", 50, 50);
-            c.exteriorTopLeft = Host.BlankSprite("exterior top left", 50, 50);
-            c.exteriorTopRight = Host.BlankSprite("exterior top right", 50, 50);
-            c.exteriorBotLeft = Host.BlankSprite("exterior bottom left", 50, 50);
-            c.exteriorBotRight = Host.BlankSprite("exterior bottom right", 50, 50);
-        }
-
         /// <summary>
         /// Job 1: the 10 x 5 box, exterior.
         /// </summary>
         public static Terrain2D BoxTerrain()
         {
             Terrain2D terrain = CreateTerrain("Box terrain", true, 1, Box, CreateMaterial("Rock"));
-            terrain.Refresh(true);
-            return terrain;
-        }
-
-        /// <summary>
-        /// Job 1: a rounded 10 x 6 loop, eight steps a curve, with the eight corner sprites and
-        /// some distortion.
-        /// </summary>
-        public static Terrain2D CurvedTerrain()
-        {
-            Vector3[] positions = { new Vector3(0, 0), new Vector3(10, 0), new Vector3(10, 6), new Vector3(0, 6) };
-            Vector3[] handles =
-            {
-                new Vector3(-2, 0), new Vector3(2, 0), new Vector3(0, -2), new Vector3(0, 2),
-                new Vector3(2, 0), new Vector3(-2, 0), new Vector3(0, 2), new Vector3(0, -2),
-            };
-            Terrain2DMaterial mat = CreateMaterial("Grass");
-            SetCornerSprites(mat);
-            Terrain2D terrain = CreateTerrain("Curved terrain", true, 8, positions, mat, handles);
-            terrain.distortion = 0.3f;
             terrain.Refresh(true);
             return terrain;
         }
@@ -118,12 +84,12 @@ namespace Example
         }
 
         /// <summary>
-        /// Job 3: an open line closed by a skirt.
+        /// Job 3: an open line closed by a BOTTOM skirt.
         /// </summary>
-        public static Terrain2D OpenTerrain(Terrain2D.SkirtType skirt, Vector3[] positions = null)
+        public static Terrain2D OpenTerrain()
         {
-            Terrain2D terrain = CreateTerrain("Open terrain", false, 1, positions ?? Hill, CreateMaterial("Hill"));
-            terrain.skirtType = skirt;
+            Terrain2D terrain = CreateTerrain("Open terrain", false, 1, Hill, CreateMaterial("Hill"));
+            terrain.skirtType = Terrain2D.SkirtType.BOTTOM;
             terrain.Refresh(true);
             return terrain;
         }

@@ -27,26 +27,8 @@ namespace Example
 
         public static void Run()
         {
-            Print("SplineTexture on a straight line, HORIZONTAL, NONE, scale 2, SIMPLE ends", StraightLine(SplineTexture.OrientationMode.HORIZONTAL, MaterialTextureInfo.RotationMode.NONE));
-            Print("SplineTexture on a straight line, VERTICAL, FLIP_LEFT, CONTINUOUS", StraightLine(SplineTexture.OrientationMode.VERTICAL, MaterialTextureInfo.RotationMode.FLIP_LEFT, MaterialTextureInfo.SpriteStretchType.CONTINUOUS));
-            SplineTexture hill = Curve(SplineTexture.OrientationMode.HORIZONTAL, MaterialTextureInfo.RotationMode.NONE);
-            Print("SplineTexture on a hill, 4 steps a curve, HORIZONTAL, NONE, ADVANCED ends, tint, layer 8", hill);
-            Material copy = hill.transform.Find("Mesh").GetComponent<MeshRenderer>().sharedMaterial;
-            hill.spline.points[1].position = new Vector3(4, 3);
-            hill.spline.Refresh();
-            Host.Update(hill.gameObject);
-            Print("The hill's top raised to (4, 3), refreshed and updated; the old material copy destroyed: " + (copy == null), hill);
-            Print("SplineTexture on a hill, VERTICAL, RIGHT, a lamp prefab at the end", Curve(SplineTexture.OrientationMode.VERTICAL, MaterialTextureInfo.RotationMode.RIGHT, Lamp()));
-        }
-
-        /// <summary>
-        /// A prefab as the user drags one in: an object with a 1 x 2 lamp sprite.
-        /// </summary>
-        public static GameObject Lamp()
-        {
-            GameObject lamp = new GameObject("lamp");
-            lamp.AddComponent<SpriteRenderer>().sprite = Host.BlankSprite("lamp", 100, 200);
-            return lamp;
+            Print("SplineTexture on a straight line, HORIZONTAL, NONE, scale 2, SIMPLE ends", StraightLine());
+            Print("SplineTexture on a hill, 4 steps a curve, HORIZONTAL, NONE, ADVANCED ends, tint, layer 8", Curve());
         }
 
         /// <summary>
@@ -69,15 +51,12 @@ namespace Example
         /// Job 8, the sprite path: a 1 x 0.5 rail at scale 2 on the straight line, 0.5 x 0.5
         /// caps pushed half their size out of each end, SIMPLE control, its own sorting layers.
         /// </summary>
-        public static SplineTexture StraightLine(SplineTexture.OrientationMode orientation, MaterialTextureInfo.RotationMode rotation, MaterialTextureInfo.SpriteStretchType stretch = MaterialTextureInfo.SpriteStretchType.ADAPTATIVE)
+        public static SplineTexture StraightLine()
         {
             return Create("Straight rail", 1, Straight, null, t =>
             {
                 t.scale = 2;
-                t.orientation = orientation;
                 t.textureBase.sprite = Host.BlankSprite("rail", 100, 50);
-                t.textureBase.rotation = rotation;
-                t.textureBase.stretchType = stretch;
                 t.textureBase.stretchValue = 0.3f;
                 t.assetBegin.sprite = Host.BlankSprite("begin cap", 50, 50);
                 t.assetBegin.offset = new Vector3(-0.5f, 0, 0);
@@ -95,28 +74,21 @@ namespace Example
         /// <summary>
         /// Job 8, the mesh path: a 1 x 0.5 rail on the hill, a 1 x 1 begin sprite at scale 0.5
         /// turned by 90 and an end sprite at scale (1, 2) lifted by half its height, ADVANCED
-        /// control, a tint and the object's layer 8; a prefab given takes the end sprite's place.
+        /// control, a tint and the object's layer 8.
         /// </summary>
-        public static SplineTexture Curve(SplineTexture.OrientationMode orientation, MaterialTextureInfo.RotationMode rotation, GameObject endPrefab = null)
+        public static SplineTexture Curve()
         {
             return Create("Hill rail", 4, Hill, HillHandles, t =>
             {
                 t.gameObject.layer = 8;
-                t.orientation = orientation;
                 t.controlMode = SplineTexture.ControlMode.ADVANCED;
                 t.textureBase.sprite = Host.BlankSprite("rail", 100, 50, 100, TextureWrapMode.Repeat);
-                t.textureBase.rotation = rotation;
                 t.assetBegin.sprite = Host.BlankSprite("begin post", 100, 100);
                 t.assetBegin.scale = new Vector3(0.5f, 0.5f, 1);
                 t.assetBegin.rotationAngle = 90;
                 t.assetEnd.sprite = Host.BlankSprite("end post", 100, 100);
                 t.assetEnd.scale = new Vector3(1, 2, 1);
                 t.assetEnd.offset = new Vector3(0, 0.5f, 0);
-                if (endPrefab != null)
-                {
-                    t.assetEnd.sprite = null;
-                    t.assetEnd.gameObj = endPrefab;
-                }
                 t.useTint = true;
                 t.tint = new Color(1, 0.5f, 0.5f, 1);
             });

@@ -50,11 +50,55 @@ namespace Tests
             return g;
         }
 
+        /// <summary>
+        /// The x of every decoration, in order, and its flip as a sign on the scale.
+        /// </summary>
+        static string Layout(Component c)
+        {
+            return string.Join(" ", Decorations(c).Select(t => Host.F(t.position.x) + (t.localScale.x < 0 ? "-" : "+")));
+        }
+
+        /// <summary>
+        /// RANDOM spacing of 0.5-wide stones under the box.
+        /// </summary>
+        static SplineDecorator RandomBox()
+        {
+            DecorationGroup g = DecoratorScenes.Group("Stones", DecorationGroup.DistributionType.RANDOM);
+            g.ceilings.Add(g.CreateDecoration(Host.BlankSprite("stone", 50, 50)));
+            return DecoratorScenes.DecoratedBox("Random box", g);
+        }
+
+        /// <summary>
+        /// Letters side by side at random scales, stopped after 6.
+        /// </summary>
+        static QuickDecorator QuickContiguous()
+        {
+            QuickDecorator decorator = DecoratorScenes.QuickBend("Quick contiguous", DecoratorScenes.Letters());
+            decorator.distribution = DecorationGroup.DistributionType.CONTIGUOUS;
+            decorator.maxCreatedObjects = 6;
+            decorator.Refresh(true);
+            return decorator;
+        }
+
+        /// <summary>
+        /// A 1 x 1 bush prefab with a 0.5 x 0.5 berry child 0.75 above it.
+        /// </summary>
+        static GameObject BushPrefab()
+        {
+            GameObject bush = new GameObject("bush");
+            bush.AddComponent<SpriteRenderer>().sprite = Host.BlankSprite("bush", 100, 100);
+            GameObject berry = new GameObject("berry");
+            berry.AddComponent<SpriteRenderer>().sprite = Host.BlankSprite("berry", 50, 50);
+            berry.transform.parent = bush.transform;
+            berry.transform.localPosition = new Vector3(0, 0.75f, 0);
+            return bush;
+        }
+
         [Fact]
         public void SplineDecoratorPutsEachTypeOnItsSide()
         {
             UnityEngine.Random.InitState(1);
-            List<Transform> decos = Decorations(DecoratorScenes.ContiguousBox());
+            List<Transform> decos = Decorations(DecoratorScenes.Box());
 
             List<Transform> grass = decos.Where(t => t.name == "(decoration) grass").ToList();
             List<Transform> moss = decos.Where(t => t.name == "(decoration) moss").ToList();
@@ -66,13 +110,14 @@ namespace Tests
             Assert.All(moss, t => Assert.Contains(t.position.x, new[] { 0f, 10f }));
             Near(new Vector3(10, 0.25f), moss[0].position);
             Near(new Vector3(9.5f, 5), grass[0].position);
+            Assert.Equal(4, decos.Count(t => t.name == "(decoration) flower"));
         }
 
         [Fact]
         public void QuickDecoratorSortsAlongTheBend()
         {
             UnityEngine.Random.InitState(1);
-            List<Transform> decos = Decorations(DecoratorScenes.QuickDistributed(DecorationGroup.OrderType.SORT));
+            List<Transform> decos = Decorations(DecoratorScenes.Quick());
 
             Assert.Equal(new[] { "a", "b", "c", "a" }, decos.Select(t => t.name.Substring(13)));
             float[] lengths = { 0, 6, 12, 18 };
@@ -127,8 +172,8 @@ namespace Tests
         public void MaxObjectsCapsTheGroupOverAllSegments(int maxObjects, int expected)
         {
             UnityEngine.Random.InitState(1);
-            SplineDecorator decorator = DecoratorScenes.ContiguousBox();
-            DecorationGroup g = decorator.decoMat.groupHolders[0].group;
+            DecorationGroup g = DecoratorScenes.Plants();
+            SplineDecorator decorator = DecoratorScenes.DecoratedBox("Contiguous box", g);
             g.maxObjects = maxObjects;
             decorator.Refresh(true);
             Assert.Equal(expected, Decorations(decorator).Count);
@@ -137,9 +182,9 @@ namespace Tests
             decorator.RandomizeDecorationGroup(g);
             Assert.Single(DecoratorScenes.DecorationNodes(decorator.gameObject));
             Assert.Equal(expected, Decorations(decorator).Count);
-            string randomized = DecoratorScenes.Layout(decorator.gameObject);
+            string randomized = Layout(decorator);
             decorator.Redecorate();
-            Assert.Equal(randomized, DecoratorScenes.Layout(decorator.gameObject));
+            Assert.Equal(randomized, Layout(decorator));
         }
 
         [Fact]
@@ -151,7 +196,7 @@ namespace Tests
             g.maxObjects = 2;
             Assert.Equal(2, Decorations(DecoratorScenes.DecoratedBox("Box", g)).Count);
 
-            Assert.Equal(6, Decorations(DecoratorScenes.QuickContiguous()).Count);
+            Assert.Equal(6, Decorations(QuickContiguous()).Count);
             QuickDecorator quick = DecoratorScenes.QuickBend("Bend", new Decoration(dot));
             quick.maxCreatedObjects = 3;
             quick.Refresh(true);
@@ -162,24 +207,24 @@ namespace Tests
         public void SameSeedsGiveTheSameLayoutAndRandomizingAnother()
         {
             UnityEngine.Random.InitState(1);
-            SplineDecorator decorator = DecoratorScenes.RandomBox();
-            string first = DecoratorScenes.Layout(decorator.gameObject);
+            SplineDecorator decorator = RandomBox();
+            string first = Layout(decorator);
             decorator.spline.Refresh();
             Host.Update(decorator.gameObject);
-            Assert.Equal(first, DecoratorScenes.Layout(decorator.gameObject));
+            Assert.Equal(first, Layout(decorator));
             decorator.RandomizeDecorations();
             decorator.Refresh(true);
-            Assert.NotEqual(first, DecoratorScenes.Layout(decorator.gameObject));
+            Assert.NotEqual(first, Layout(decorator));
 
-            QuickDecorator quick = DecoratorScenes.QuickContiguous();
+            QuickDecorator quick = QuickContiguous();
             quick.maxCreatedObjects = 1000;
             quick.Refresh(true);
-            string quickFirst = DecoratorScenes.Layout(quick.gameObject);
+            string quickFirst = Layout(quick);
             quick.Refresh(true);
-            Assert.Equal(quickFirst, DecoratorScenes.Layout(quick.gameObject));
+            Assert.Equal(quickFirst, Layout(quick));
             quick.RestartgroupRandomizer(true);
             quick.Refresh(false);
-            Assert.NotEqual(quickFirst, DecoratorScenes.Layout(quick.gameObject));
+            Assert.NotEqual(quickFirst, Layout(quick));
         }
 
         [Fact]
@@ -188,7 +233,7 @@ namespace Tests
             // The spacing draws from the stream of the type under the decoration; the ground's
             // stream, never moved on the ceiling, gave a repeating pair of gaps.
             UnityEngine.Random.InitState(1);
-            List<Transform> stones = Decorations(DecoratorScenes.RandomBox());
+            List<Transform> stones = Decorations(RandomBox());
             Assert.All(stones, t => Assert.Equal(0, t.position.y, 4));
             List<float> x = stones.Select(t => t.position.x).ToList();
             HashSet<float> gaps = new HashSet<float>();
@@ -200,8 +245,20 @@ namespace Tests
         [Fact]
         public void DisabledHoldersAndGroupsAreSkipped()
         {
+            // Three groups; the second's holder is disabled, the third is disabled for everyone.
             UnityEngine.Random.InitState(1);
-            SplineDecorator decorator = DecoratorScenes.DisabledBox();
+            DecorationGroup[] groups = new DecorationGroup[3];
+            string[] names = { "On", "Holder off", "Off for everyone" };
+            for (int i = 0; i < 3; i++)
+            {
+                groups[i] = DecoratorScenes.Group(names[i], DecorationGroup.DistributionType.DISTRIBUTED);
+                groups[i].distributedAmount = 1;
+                groups[i].grounds.Add(new Decoration(Host.BlankSprite("sign " + i, 50, 50)));
+            }
+            groups[2].disabledForEveryone = true;
+            SplineDecorator decorator = DecoratorScenes.DecoratedBox("Disabled box", groups);
+            decorator.decoMat.groupHolders[1].enabled = false;
+            decorator.Refresh(true);
             Assert.Equal(new[] { "Group: On" }, DecoratorScenes.DecorationNodes(decorator.gameObject).Select(t => t.name));
             Assert.False(decorator.ContainsEnabledDecorationGroup(decorator.decoMat.groupHolders[1].group));
             Assert.True(decorator.ContainsDecorationGroup(decorator.decoMat.groupHolders[1].group));
@@ -210,17 +267,35 @@ namespace Tests
         [Fact]
         public void PrefabsAreScaledRaisedTintedAndOrdered()
         {
+            // The bush on the ground, scaled by its own range and the group's, raised by half its
+            // height, tinted red and given sorting orders from 2 to 5.
             UnityEngine.Random.InitState(1);
-            List<Transform> bushes = Decorations(DecoratorScenes.PrefabBox());
+            GameObject bush = BushPrefab();
+            DecorationGroup g = DecoratorScenes.Group("Bushes", DecorationGroup.DistributionType.CONTIGUOUS);
+            Decoration d = g.CreateDecoration(ref bush);
+            d.allDefault = false;
+            d.defaultScale = false;
+            d.minScale = 0.5f;
+            d.maxScale = 1;
+            d.offsetY = 0.5f;
+            d.useTint = true;
+            d.tint = new Color(1, 0, 0, 1);
+            g.grounds.Add(d);
+            g.minScale = 1;
+            g.maxScale = 2;
+            g.margin = 0.5f;
+            g.sortingLayerOptions.orderInLayerMin = 2;
+            g.sortingLayerOptions.orderInLayerMax = 5;
+            List<Transform> bushes = Decorations(DecoratorScenes.DecoratedBox("Prefab box", g));
             Assert.NotEmpty(bushes);
-            foreach (Transform bush in bushes)
+            foreach (Transform placed in bushes)
             {
-                float s = bush.localScale.y;
+                float s = placed.localScale.y;
                 Assert.InRange(s, 0.5f, 2f);
-                Assert.Equal(s, System.Math.Abs(bush.localScale.x), 4);
+                Assert.Equal(s, System.Math.Abs(placed.localScale.x), 4);
                 // Raised by offsetY 0.5 of the prefab's 1.5 height.
-                Assert.Equal(5 + 0.75f * s, bush.position.y, 3);
-                foreach (SpriteRenderer sr in bush.GetComponentsInChildren<SpriteRenderer>())
+                Assert.Equal(5 + 0.75f * s, placed.position.y, 3);
+                foreach (SpriteRenderer sr in placed.GetComponentsInChildren<SpriteRenderer>())
                 {
                     Assert.Equal(new Color(1, 0, 0, 1), sr.color);
                     Assert.InRange(sr.sortingOrder, 2, 5);
@@ -233,8 +308,30 @@ namespace Tests
         [Fact]
         public void DepthStepsTintsAndOffsetsApply()
         {
+            // 2 x 2 ferns side by side on the walls, in Z depth steps, the decorator's green tint
+            // mixed half and half with the fern's blue, moved out by 0 to 1 heights, never
+            // flipped and turned at most 45 degrees from upright.
             UnityEngine.Random.InitState(1);
-            List<Transform> ferns = Decorations(DecoratorScenes.DepthBox());
+            DecorationGroup g = DecoratorScenes.Group("Ferns", DecorationGroup.DistributionType.CONTIGUOUS);
+            Decoration d = new Decoration(Host.BlankSprite("fern", 200, 200));
+            d.allDefault = false;
+            d.useTint = true;
+            d.tint = new Color(0, 0, 1, 1);
+            d.randomFlipX = false;
+            d.defaultRotation = false;
+            d.maxRotation = 45;
+            g.walls.Add(d);
+            g.offsetMin = 0;
+            g.offsetMax = 1;
+            g.renderOrderType = DecorationGroup.RenderOrderType.Z_DEPTH_3D;
+            g.renderZDepthMin = 0;
+            g.renderZDepthMax = 1;
+            g.renderZDepthDelta = 0.25f;
+            SplineDecorator decorator = DecoratorScenes.DecoratedBox("Depth box", g);
+            decorator.useTint = true;
+            decorator.tint = new Color(0, 1, 0, 1);
+            decorator.Refresh(true);
+            List<Transform> ferns = Decorations(decorator);
             Assert.Equal(5, ferns.Count);
             Assert.Equal(new[] { 0f, 0.25f, 0.5f, 0.75f, 1f }, ferns.Select(t => t.position.z).OrderBy(z => z));
             Assert.All(ferns, t => Assert.Equal(new Color(0, 0.5f, 0.5f, 1), t.GetComponent<SpriteRenderer>().color));
@@ -270,14 +367,23 @@ namespace Tests
         public void QuickRandomOrderAndFacing()
         {
             UnityEngine.Random.InitState(1);
-            QuickDecorator quick = DecoratorScenes.QuickDistributed(DecorationGroup.OrderType.RANDOM);
+            QuickDecorator quick = DecoratorScenes.Quick();
+            quick.order = DecorationGroup.OrderType.RANDOM;
             quick.distributedAmount = 12;
             quick.Refresh(true);
             string[] names = Decorations(quick).Select(t => t.name.Substring(13)).ToArray();
             Assert.Equal(12, names.Length);
             Assert.NotEqual(Enumerable.Range(0, 12).Select(i => "abc"[i % 3].ToString()), names);
 
-            foreach (Transform bush in Decorations(DecoratorScenes.QuickFacing()))
+            // The bush at random spacing, each turned to look along the spline.
+            GameObject prefab = BushPrefab();
+            QuickDecorator facing = DecoratorScenes.QuickBend("Quick facing");
+            facing.decorations.Add(facing.CreateDecoration(ref prefab));
+            facing.distribution = DecorationGroup.DistributionType.RANDOM;
+            facing.scaleMin = facing.scaleMax = 1;
+            facing.facingTowardsSpline = true;
+            facing.Refresh(true);
+            foreach (Transform bush in Decorations(facing))
             {
                 Vector3 forward = bush.rotation * Vector3.forward;
                 Near(bush.position.x < 8 ? new Vector3(1, 0) : new Vector3(0.6f, 0.8f), forward);
@@ -365,7 +471,7 @@ namespace Tests
             Assert.False(d.IsModified());
             Assert.True(d.randomFlipX);
 
-            Bounds bounds = new Decoration(DecoratorScenes.BushPrefab()).GetBounds();
+            Bounds bounds = new Decoration(BushPrefab()).GetBounds();
             Near(new Vector3(0, 0.25f), bounds.center);
             Near(new Vector3(1, 1.5f), bounds.size);
         }

@@ -45,6 +45,47 @@ namespace Tests
             return new[] { (v[0] - v[n]).magnitude, (v[n - 1] - v[2 * n - 1]).magnitude };
         }
 
+        static void SetCornerSprites(Terrain2DMaterial mat)
+        {
+            Terrain2DMaterial.CornerSprites2 c = mat.cornerSprites;
+            c.interiorTopLeft = Host.BlankSprite("interior top left", 50, 50);
+            c.interiorTopRight = Host.BlankSprite("interior top right", 50, 50);
+            c.interiorBotLeft = Host.BlankSprite("interior bottom left", 50, 50);
+            c.interiorBotRight = Host.BlankSprite("interior bottom right", 50, 50);
+            c.exteriorTopLeft = Host.BlankSprite("exterior top left", 50, 50);
+            c.exteriorTopRight = Host.BlankSprite("exterior top right", 50, 50);
+            c.exteriorBotLeft = Host.BlankSprite("exterior bottom left", 50, 50);
+            c.exteriorBotRight = Host.BlankSprite("exterior bottom right", 50, 50);
+        }
+
+        /// <summary>
+        /// A rounded 10 x 6 loop, eight steps a curve, with the eight corner sprites and some
+        /// distortion.
+        /// </summary>
+        static Terrain2D CurvedTerrain()
+        {
+            Vector3[] positions = { new Vector3(0, 0), new Vector3(10, 0), new Vector3(10, 6), new Vector3(0, 6) };
+            Vector3[] handles =
+            {
+                new Vector3(-2, 0), new Vector3(2, 0), new Vector3(0, -2), new Vector3(0, 2),
+                new Vector3(2, 0), new Vector3(-2, 0), new Vector3(0, 2), new Vector3(0, -2),
+            };
+            Terrain2DMaterial mat = TerrainScenes.CreateMaterial("Grass");
+            SetCornerSprites(mat);
+            Terrain2D terrain = TerrainScenes.CreateTerrain("Curved terrain", true, 8, positions, mat, handles);
+            terrain.distortion = 0.3f;
+            terrain.Refresh(true);
+            return terrain;
+        }
+
+        static Terrain2D OpenTerrain(Terrain2D.SkirtType skirt, Vector3[] positions)
+        {
+            Terrain2D terrain = TerrainScenes.CreateTerrain("Open terrain", false, 1, positions, TerrainScenes.CreateMaterial("Hill"));
+            terrain.skirtType = skirt;
+            terrain.Refresh(true);
+            return terrain;
+        }
+
         [Fact]
         public void BoxTerrainHasFillStripsAndColliders()
         {
@@ -71,7 +112,7 @@ namespace Tests
         [Fact]
         public void CurvedLoopHasCornersAtEachTypeChangeAndSeamlessDistortedStrips()
         {
-            Terrain2D terrain = TerrainScenes.CurvedTerrain();
+            Terrain2D terrain = CurvedTerrain();
             Transform material = MaterialNode(terrain, "Grass");
 
             // The first and last ceiling runs merge across the seam: 31 to 32 + 7.
@@ -94,7 +135,7 @@ namespace Tests
         public void CornersAreInteriorOnlyAtConcaveBends()
         {
             Terrain2DMaterial mat = TerrainScenes.CreateMaterial("L");
-            TerrainScenes.SetCornerSprites(mat);
+            SetCornerSprites(mat);
             Terrain2D terrain = TerrainScenes.CreateTerrain("L", true, 1, LShape, mat);
             terrain.Refresh(true);
 
@@ -178,7 +219,7 @@ namespace Tests
         public void SkirtClosesTheOpenLine(Terrain2D.SkirtType skirt, bool vertical, float lastX, float lastY, float firstX, float firstY)
         {
             Vector3[] cliff = { new Vector3(0, 0), new Vector3(2, 5), new Vector3(0, 10) };
-            Terrain2D terrain = TerrainScenes.OpenTerrain(skirt, vertical ? cliff : null);
+            Terrain2D terrain = OpenTerrain(skirt, vertical ? cliff : TerrainScenes.Hill);
 
             Mesh fill = MeshOf(MaterialNode(terrain, "Hill").Find("Polygon"));
             Assert.Equal(5, fill.vertices.Length);
@@ -190,7 +231,7 @@ namespace Tests
         [Fact]
         public void NoSkirtMakesNoFill()
         {
-            Terrain2D terrain = TerrainScenes.OpenTerrain(Terrain2D.SkirtType.NONE);
+            Terrain2D terrain = OpenTerrain(Terrain2D.SkirtType.NONE, TerrainScenes.Hill);
             Assert.Null(MaterialNode(terrain, "Hill").Find("Polygon"));
             Assert.NotNull(MaterialNode(terrain, "Hill").Find("GROUND 0"));
         }
@@ -255,7 +296,7 @@ namespace Tests
 
             // An open valley has more ceilings than floors: AUTO flips it, EXTERIOR does not.
             Vector3[] valley = { new Vector3(0, 2), new Vector3(5, 0), new Vector3(10, 2) };
-            Terrain2D open = TerrainScenes.OpenTerrain(Terrain2D.SkirtType.NONE, valley);
+            Terrain2D open = OpenTerrain(Terrain2D.SkirtType.NONE, valley);
             Assert.Equal("GROUND 0-2", Types(open.arch));
             Assert.True(open.arch.manualFlip);
             open.arch.aspect = Terrain2DArchitecture.Aspect.EXTERIOR;

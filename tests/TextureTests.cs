@@ -38,10 +38,48 @@ namespace Tests
             return (t.TransformPoint(local) - t.position).normalized;
         }
 
+        /// <summary>
+        /// The straight line rebuilt in another orientation and rotation mode.
+        /// </summary>
+        static SplineTexture StraightLine(SplineTexture.OrientationMode orientation, MaterialTextureInfo.RotationMode rotation)
+        {
+            SplineTexture t = TextureScenes.StraightLine();
+            t.orientation = orientation;
+            t.textureBase.rotation = rotation;
+            t.Refresh();
+            return t;
+        }
+
+        /// <summary>
+        /// The hill rebuilt in another orientation; a prefab given takes the end sprite's place.
+        /// </summary>
+        static SplineTexture Curve(SplineTexture.OrientationMode orientation, GameObject endPrefab = null)
+        {
+            SplineTexture t = TextureScenes.Curve();
+            t.orientation = orientation;
+            if (endPrefab != null)
+            {
+                t.assetEnd.sprite = null;
+                t.assetEnd.gameObj = endPrefab;
+            }
+            t.Refresh();
+            return t;
+        }
+
+        /// <summary>
+        /// A prefab as the user drags one in: an object with a 1 x 2 lamp sprite.
+        /// </summary>
+        static GameObject Lamp()
+        {
+            GameObject lamp = new GameObject("lamp");
+            lamp.AddComponent<SpriteRenderer>().sprite = Host.BlankSprite("lamp", 100, 200);
+            return lamp;
+        }
+
         [Fact]
         public void StraightLineGetsOneTiledSpriteAndItsCaps()
         {
-            SplineTexture t = TextureScenes.StraightLine(H, MaterialTextureInfo.RotationMode.NONE);
+            SplineTexture t = TextureScenes.StraightLine();
 
             Assert.Equal(new[] { "Base - rail", "Begin - begin cap", "End - end cap" }, Enumerable.Range(0, t.transform.childCount).Select(i => t.transform.GetChild(i).name));
             Transform b = Child(t, "Base");
@@ -68,7 +106,7 @@ namespace Tests
         [Fact]
         public void CurveGetsAMeshStripWithItsOwnMaterialCopy()
         {
-            SplineTexture t = TextureScenes.Curve(H, MaterialTextureInfo.RotationMode.NONE);
+            SplineTexture t = TextureScenes.Curve();
 
             Mesh mesh = MeshOf(t);
             Vector3[] v = mesh.vertices;
@@ -121,8 +159,8 @@ namespace Tests
             Vector3 along = new Vector3(0.6f, 0.8f), left = new Vector3(-0.8f, 0.6f);
             foreach (SplineTexture.OrientationMode orientation in new[] { H, V })
             {
-                SplineTexture sprite = TextureScenes.StraightLine(orientation, rotation);
-                SplineTexture strip = TextureScenes.StraightLine(orientation, rotation);
+                SplineTexture sprite = StraightLine(orientation, rotation);
+                SplineTexture strip = StraightLine(orientation, rotation);
                 strip.spline.stepsPerCurve = 2;
                 strip.spline.Refresh();
                 Host.Update(strip.gameObject);
@@ -159,7 +197,7 @@ namespace Tests
         [InlineData(V, 4, SplineTexture.ControlMode.ADVANCED, -46.193f + 90, -133.807f)]
         public void EndAssetsTurnAlongTheEnds(SplineTexture.OrientationMode orientation, int steps, SplineTexture.ControlMode control, float begin, float end)
         {
-            SplineTexture t = TextureScenes.Curve(orientation, MaterialTextureInfo.RotationMode.NONE);
+            SplineTexture t = Curve(orientation);
             t.controlMode = control;
             t.spline.stepsPerCurve = steps;
             t.spline.Refresh();
@@ -198,10 +236,10 @@ namespace Tests
         [Fact]
         public void PrefabEndMovesByItsOffsetLikeTheSameSprite()
         {
-            SplineTexture withSprite = TextureScenes.Curve(V, MaterialTextureInfo.RotationMode.NONE);
+            SplineTexture withSprite = Curve(V);
             withSprite.assetEnd.sprite = Host.BlankSprite("lamp", 100, 200);
             withSprite.Refresh();
-            SplineTexture withPrefab = TextureScenes.Curve(V, MaterialTextureInfo.RotationMode.NONE, TextureScenes.Lamp());
+            SplineTexture withPrefab = Curve(V, Lamp());
 
             Transform lamp = Child(withPrefab, "lamp(Clone)");
             // Half of the 2 x 2 = 4 units the lamp stands, along its own turned up.
@@ -214,7 +252,7 @@ namespace Tests
         [Fact]
         public void EachUpdateRebuildsWithoutLeavingTheOldPieces()
         {
-            SplineTexture t = TextureScenes.Curve(H, MaterialTextureInfo.RotationMode.NONE, TextureScenes.Lamp());
+            SplineTexture t = Curve(H, Lamp());
             GameObject oldMesh = t.transform.Find("Mesh").gameObject;
             Material oldCopy = oldMesh.GetComponent<MeshRenderer>().sharedMaterial;
             Material oldLampCopy = Child(t, "lamp(Clone)").GetComponent<Renderer>().sharedMaterial;
@@ -246,7 +284,8 @@ namespace Tests
         [InlineData(false, true, MaterialTextureInfo.SpriteStretchType.CONTINUOUS)]
         public void LayerTintAndTileModeFollowTheSettings(bool useGameobjectLayer, bool useTint, MaterialTextureInfo.SpriteStretchType stretch)
         {
-            SplineTexture t = TextureScenes.StraightLine(H, MaterialTextureInfo.RotationMode.NONE, stretch);
+            SplineTexture t = TextureScenes.StraightLine();
+            t.textureBase.stretchType = stretch;
             t.gameObject.layer = 5;
             t.useGameobjectLayer = useGameobjectLayer;
             t.useTint = useTint;

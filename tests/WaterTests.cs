@@ -10,6 +10,11 @@ namespace Tests
     [Collection("Global")]
     public class WaterTests : IDisposable
     {
+        static readonly Vector3[] Level = { new Vector3(0, 0), new Vector3(2.3f, 0) };
+        static readonly Vector3[] Basin = { new Vector3(0, 1), new Vector3(1, 0), new Vector3(2, 1) };
+        static readonly Vector3[] Pool = { new Vector3(0, 0), new Vector3(2, 0), new Vector3(2, 1), new Vector3(0, 1) };
+        static readonly Vector3[] Slope = { new Vector3(0, 0), new Vector3(4, 1) };
+
         static int next;
 
         // Each water sits on its own spot, so its triggers overlap only its own bodies.
@@ -32,7 +37,7 @@ namespace Tests
         [Fact]
         public void WaterBuildsMeshLineColliderAndTriggers()
         {
-            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, WaterScenes.Level, 5);
+            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, Level, 5);
             WaterScenes.Rebuild(water);
 
             Assert.Equal(2, water.transform.childCount);
@@ -60,7 +65,7 @@ namespace Tests
         [InlineData(SplineWater.MeshSegmentType.Vertical, false, 0.8f, -0.8f)]
         public void BottomRowFollowsTheSegmentType(SplineWater.MeshSegmentType type, bool loop, float x, float y)
         {
-            SplineWater water = WaterScenes.CreateWater("Basin", Origin(), loop, WaterScenes.Basin, 2);
+            SplineWater water = WaterScenes.CreateWater("Basin", Origin(), loop, Basin, 2);
             water.meshSegmentType = type;
             WaterScenes.Rebuild(water);
 
@@ -72,7 +77,7 @@ namespace Tests
         [Fact]
         public void LoopTurnsVerticalIntoCurve()
         {
-            SplineWater water = WaterScenes.CreateWater("Pool", Origin(), true, WaterScenes.Pool, 2);
+            SplineWater water = WaterScenes.CreateWater("Pool", Origin(), true, Pool, 2);
             water.meshSegmentType = SplineWater.MeshSegmentType.Vertical;
             WaterScenes.Rebuild(water);
 
@@ -82,7 +87,7 @@ namespace Tests
         [Fact]
         public void RebuildClampsTheLimits()
         {
-            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, WaterScenes.Level, 5);
+            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, Level, 5);
             water.edgeSize = 50;
             water.mass = 0;
             water.waveLimitDistance = -2;
@@ -116,7 +121,7 @@ namespace Tests
         [Fact]
         public void LoopEndsOnItsFirstPoint()
         {
-            SplineWater water = WaterScenes.CreateWater("Pool", Origin(), true, WaterScenes.Pool, 2);
+            SplineWater water = WaterScenes.CreateWater("Pool", Origin(), true, Pool, 2);
 
             Assert.Equal(13, water.points.Count);
             Assert.Equal(water.points[0], water.points[12]);
@@ -129,7 +134,7 @@ namespace Tests
         [InlineData(3)]
         public void SimulateCallsPushOnlyInPlayMode(int call)
         {
-            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, WaterScenes.Level, 5);
+            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, Level, 5);
             Action push = new Action[]
             {
                 () => water.SimulateWaveAtIndex(5, -0.1f),
@@ -152,7 +157,7 @@ namespace Tests
         public void RandomAreaPushesAsMuchAsAreaAtIndex()
         {
             Application.isPlaying = true;
-            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, WaterScenes.Level, 5);
+            SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, Level, 5);
             UnityEngine.Random.InitState(7);
             water.SimulateWaveAtRandomPosArea(-0.3f, 3);
             WaterScenes.Steps(water, 1);
@@ -171,8 +176,8 @@ namespace Tests
         {
             Application.isPlaying = true;
             SplineWater water = loop
-                ? WaterScenes.CreateWater("Pool", Origin(), true, WaterScenes.Pool, 2)
-                : WaterScenes.CreateWater("Water", Origin(), false, WaterScenes.Level, 5);
+                ? WaterScenes.CreateWater("Pool", Origin(), true, Pool, 2)
+                : WaterScenes.CreateWater("Water", Origin(), false, Level, 5);
             water.SimulateWaveAtIndex(0, -0.1f);
             WaterScenes.Steps(water, 1);
 
@@ -192,7 +197,7 @@ namespace Tests
             Application.isPlaying = true;
             foreach (bool right in new[] { false, true })
             {
-                SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, WaterScenes.Level, 5);
+                SplineWater water = WaterScenes.CreateWater("Water", Origin(), false, Level, 5);
                 water.forceOnEdgesTop = top;
                 water.forceOnEdgesBottom = bottom;
                 water.waveLimitTop = limit;
@@ -294,7 +299,7 @@ namespace Tests
         {
             Application.isPlaying = true;
             Vector3 origin = Origin();
-            SplineWater slope = WaterScenes.CreateWater("Slope", origin, false, WaterScenes.Slope, 4);
+            SplineWater slope = WaterScenes.CreateWater("Slope", origin, false, Slope, 4);
             slope.forceDirection = direction;
             Vector3 normal = new Vector3(-1, 4).normalized;
             Rigidbody2D stone = WaterScenes.CreateBody("Stone", origin + new Vector3(2, 0.5f) - normal * 0.3f, Vector2.zero);
