@@ -90,13 +90,12 @@ public class SplineTexture : SplineModifierWithCallbacks
 	}
 
 	/// <summary>
-	/// The mesh asset is left in place here, because CreateMeshBase assigns a new mesh anyway.
-	/// Created materials and objects are destroyed on every pass, so the instances count never
-	/// grows.
+	/// The mesh asset, created materials and objects are destroyed on every pass, so the
+	/// instances count never grows.
 	/// </summary>
 	protected override void OnUpdateCallback()
 	{
-		ClearAllButMesh();
+		ClearAll();
 
 		SetScaleByControls();
 

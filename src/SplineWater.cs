@@ -344,6 +344,10 @@ namespace Tordavan {
 				// copyMaterial was created by this component, so it is destroyed with it.
 				DestroyImmediate (copyMaterial);
 			}
+			if(mesh != null)
+			{
+				DestroyImmediate (mesh);
+			}
 
 			base.OnDestroy ();
             
@@ -654,8 +658,8 @@ namespace Tordavan {
                         }
                     case MaterialTextureInfo.RotationMode.FLIP_180:
                         {
-                            uv[i] = new Vector2(val, 0f);
-                            uv[j] = new Vector2(val, 1f);
+                            uv[i] = new Vector2((1 - val), 0f);
+                            uv[j] = new Vector2((1 - val), 1f);
                             break;
                         }
 
@@ -974,6 +978,18 @@ namespace Tordavan {
                                 float force = (depth - y[complement]) * Mathf.Lerp(forceOnEdgesBottom, 1, (float)i / (float)(edgeSize));
                                 y[complement] = depth - force;
                             }
+                        }
+                    }
+                }
+
+                // The wave limit holds on every column, not only on the softened edges.
+                if (waveLimitTop)
+                {
+                    for (int i = 0; i < this.y.Length; i++)
+                    {
+                        if (y[i] > depth + waveLimitDistance)
+                        {
+                            y[i] = depth + waveLimitDistance;
                         }
                     }
                 }
@@ -1305,7 +1321,7 @@ namespace Tordavan {
                         // Buoyancy opposes gravity, scaled by mass and reduced by upward speed
                         // times waterDensity. Example: mass 1, diff 0.98, vy 2, density 0.125
                         // gives a factor of 0.73 of gravity's size.
-                        Vector3 fb = -Physics.gravity * body.mass * (diff - (body.velocity.y * this.waterDensity));
+                        Vector3 fb = -Physics2D.gravity * body.mass * (diff - (body.velocity.y * this.waterDensity));
 
                         Vector3 extraF = new Vector3(0, fm, 0);
 
@@ -1346,7 +1362,7 @@ namespace Tordavan {
                     float diff = 1 - (tDistance / floatThreshold);
                     if (diff > 0)
                     {
-                        Vector3 fb = -Physics.gravity * body.mass * (diff - (body.velocity.y * this.waterDensity));
+                        Vector3 fb = -Physics2D.gravity * body.mass * (diff - (body.velocity.y * this.waterDensity));
 
                         // localSpacedDistance points from the surface to the bottom, so its
                         // negation pushes toward the surface along the spline normal.
@@ -1707,7 +1723,7 @@ namespace Tordavan {
 
                 normalResult[0] = rawNormals[0];
                 normalResult[distance] = rawNormals[distance];
-                if (!loop) {
+                if (loop) {
                     normalResult[0] += rawNormals[distance];
                     normalResult[0].Normalize();
                     normalResult[distance] = normalResult[0];

@@ -254,6 +254,7 @@ namespace Tests
         {
             SplineTexture t = Curve(H, Lamp());
             GameObject oldMesh = t.transform.Find("Mesh").gameObject;
+            Mesh oldStrip = MeshOf(t);
             Material oldCopy = oldMesh.GetComponent<MeshRenderer>().sharedMaterial;
             Material oldLampCopy = Child(t, "lamp(Clone)").GetComponent<Renderer>().sharedMaterial;
 
@@ -266,6 +267,7 @@ namespace Tests
             Host.Update(t.gameObject);
 
             Assert.True(oldMesh == null);
+            Assert.True(oldStrip == null);
             Assert.True(oldCopy == null);
             Assert.True(oldLampCopy == null);
             Assert.Equal(3, t.transform.childCount);

@@ -191,6 +191,7 @@ namespace Tests
         [InlineData(1, 0.2f, 0f, 0.5f, false, 1f, 1.02f)]
         [InlineData(1, -0.2f, 0f, 0.5f, false, 0.976f, 0.939f)]
         [InlineData(0, 0.3f, 0.9f, 0.5f, true, 1.05f, 1.05f)]
+        [InlineData(0, 0.3f, 1f, 1f, true, 1.05f, 1.05f)]
         public void EdgesSoftenAndHoldTheWaveLimit(int index, float force, float top, float bottom, bool limit, float h0, float h1)
         {
             // The same push at the mirrored column gives the same heights at the other end.

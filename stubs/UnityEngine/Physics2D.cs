@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public static class Physics
+    public static class Physics2D
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
     }
 
     // Only the default filter is modelled (useTriggers false): OverlapCollider leaves trigger colliders out.
