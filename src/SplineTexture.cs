@@ -104,6 +104,15 @@ public class SplineTexture : SplineModifierWithCallbacks
 		AddEndObjects();
 	}
 
+	protected override void OnDestroy()
+	{
+		// The mesh asset was created by this component, so it is destroyed with it.
+		if(mesh != null)
+			DestroyImmediate(mesh);
+
+		base.OnDestroy();
+	}
+
 	/// <summary>
 	/// This is only used for a straight two-point spline. It returns null when there is no sprite
 	/// or texture, and the caller stores that null as meshObject.
